@@ -125,6 +125,7 @@ namespace NationalInstruments.HelpViewer.Controls
             settings.DisableTouchpadAndWheelScrollLatching();
             // Cef.Initialize may run only once per process, so only one DocTechBrowser can be
             // created.
+            EnableDebugging(settings);
             Cef.Initialize(settings);
 
             Tabs = new TabsDictionary();
@@ -220,7 +221,7 @@ namespace NationalInstruments.HelpViewer.Controls
                 else
                 {
                     var messageBoxResult = MessageBox.Show(Window.GetWindow(this),
-                        string.Format(Resources.ContentRequestNotHandledError, uri.AbsolutePath));
+                        string.Format(Localization.Properties.Resources.ContentRequestNotHandledError, uri.AbsolutePath));
                 }
             }
         }

@@ -13,15 +13,12 @@ using Microsoft.Win32;
 using NationalInstruments.HelpViewer.HelpWebServer;
 using LocalizedResources = NationalInstruments.HelpViewer.Localization.Properties.Resources;
 using Prism.Commands;
-using Prism.Logging;
 
 namespace NationalInstruments.HelpViewer.Controls
 {
     internal partial class NiHelpFileTabItem : TabItem, IHelpViewerTabItem
     {
         #region fields
-
-        internal NiHelpFileTabItem Self;
 
         private static readonly ILog logger = LogManager.GetLogger(typeof(NiHelpFileTabItem));
 
@@ -97,6 +94,7 @@ namespace NationalInstruments.HelpViewer.Controls
             // The search tab has no help file, so NiHelpFile stays null here; handlers that use it
             // must not run for this tab.
             Header = LocalizedResources.SearchTabHeader;
+            TabRequestHandler.TabHeader = (string)Header;
             // The search page is served by the local help web server on its current port.
             Browser.Address =
                 $"http://localhost:{HelpWebServer.WebServer.Port}/nisearch/";
@@ -122,6 +120,7 @@ namespace NationalInstruments.HelpViewer.Controls
             ContentFellBackToEnglish = !NiHelpFile.Language.Equals(HelpWebServer.WebServer.PreferredLanguage);
 
             Header = $@"{NiHelpFile.NamespaceName} | {NiHelpFile.Version}";
+            TabRequestHandler.TabHeader = (string)Header;
             // A null initialUrl opens the file's default product page.
             Browser.Address = initialUrl ?? NiHelpFile.DefaultProductUri.ToString();
         }

@@ -4,6 +4,7 @@ using LocalizedResources = NationalInstruments.HelpViewer.Localization.Propertie
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Input;
 
 namespace NationalInstruments.HelpViewer.Controls
