@@ -120,6 +120,11 @@ namespace NationalInstruments.HelpViewer.Controls
         public DocTechBrowser()
         {
             InitializeComponent();
+            // The XAML compiler leaves unwired the events of this assembly's own controls inside a
+            // template, so the toolbar's template is applied and its events are wired here.
+            BrowserTabControl.ApplyTemplate();
+            MainToolBar.Loaded += MainToolBar_Loaded;
+            MainToolBar.Searched += MainToolBar_Searched;
 
             var settings = new CefSettings();
             settings.DisableTouchpadAndWheelScrollLatching();

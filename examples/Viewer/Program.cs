@@ -17,8 +17,8 @@ namespace Viewer
             var browser = new DocTechBrowser();
             var window = new Window { Title = "Help Viewer", Width = 1024, Height = 768, Content = browser };
 
-            // The browser's template, which holds its toolbar, is applied once the window has
-            // loaded; tabs can only be added after that.
+            // The help files are opened once the window has loaded, so the tabs and any message
+            // about a file that cannot be opened appear over it.
             window.Loaded += (sender, e) =>
             {
                 foreach (var path in args)
