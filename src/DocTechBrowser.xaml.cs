@@ -128,9 +128,9 @@ namespace NationalInstruments.HelpViewer.Controls
 
             var settings = new CefSettings();
             settings.DisableTouchpadAndWheelScrollLatching();
+            EnableDebugging(settings);
             // Cef.Initialize may run only once per process, so only one DocTechBrowser can be
             // created.
-            EnableDebugging(settings);
             Cef.Initialize(settings);
 
             Tabs = new TabsDictionary();
