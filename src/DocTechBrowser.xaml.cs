@@ -120,11 +120,6 @@ namespace NationalInstruments.HelpViewer.Controls
         public DocTechBrowser()
         {
             InitializeComponent();
-            // The XAML compiler leaves unwired the events of this assembly's own controls inside a
-            // template, so the toolbar's template is applied and its events are wired here.
-            BrowserTabControl.ApplyTemplate();
-            MainToolBar.Loaded += MainToolBar_Loaded;
-            MainToolBar.Searched += MainToolBar_Searched;
 
             var settings = new CefSettings();
             settings.DisableTouchpadAndWheelScrollLatching();
@@ -140,6 +135,11 @@ namespace NationalInstruments.HelpViewer.Controls
             availableLanguages.SortDescriptions.Clear();
             // Keeps the language list sorted by SortableName however languages are added.
             availableLanguages.SortDescriptions.Add(new System.ComponentModel.SortDescription("SortableName", ListSortDirection.Ascending));
+            // The XAML compiler leaves unwired the events of this assembly's own controls inside a
+            // template, so the toolbar's template is applied and its events are wired here.
+            BrowserTabControl.ApplyTemplate();
+            MainToolBar.Loaded += MainToolBar_Loaded;
+            MainToolBar.Searched += MainToolBar_Searched;
 
             ForceSoftwareRendering = ReadForceSoftwareRenderingSetting();
             SearchTab = new NiHelpFileTabItem(this);

@@ -23,7 +23,7 @@ namespace NationalInstruments.HelpViewer.Controls
             var story = (System.Windows.Media.Animation.Storyboard)this.Resources["WaitingStoryboard"];
             if (isVisible)
             {
-                story.Begin(MainCanvas);
+                story.Begin(MainCanvas, true);
             }
             else
             {
