@@ -45,7 +45,7 @@ namespace NationalInstruments.HelpViewer.Controls
       {
         Uri uri;
         // Only absolute http, https and mailto URLs reach Process.Start; relative, unparsable or
-        // other-scheme targets show the message box.
+        // other-scheme targets, and launches that the system refuses, show the message box.
         if (!Uri.TryCreate(targetUrl, UriKind.Absolute, out uri)
             || (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps && uri.Scheme != Uri.UriSchemeMailto))
         {
@@ -54,7 +54,7 @@ namespace NationalInstruments.HelpViewer.Controls
 
         Process.Start(targetUrl);
       }
-      catch (InvalidOperationException)
+      catch (Exception e) when (e is InvalidOperationException || e is System.ComponentModel.Win32Exception)
       {
         string caption = "Unable to Open External URL";
         string messageBoxText = string.Format(

@@ -336,8 +336,9 @@ namespace NationalInstruments.HelpViewer.Controls
             {
                 BrowserTabControl.Items.Remove(browserTabItem);
 
-                // Compares by reference; Tabs is only cleared when no other tab shows this manual.
-                var stillHasAnotherTabForThisHelpFile = BrowserTabControl.Items.OfType<NiHelpFileTabItem>().Where(item => item.NiHelpFile == helpFileTabItem.NiHelpFile).Any();
+                // Compares by reference; Tabs is only cleared when no other manual tab, the search
+                // tab aside, shows this manual.
+                var stillHasAnotherTabForThisHelpFile = BrowserTabControl.Items.OfType<NiHelpFileTabItem>().Where(item => !item.IsSearchTab && item.NiHelpFile == helpFileTabItem.NiHelpFile).Any();
                 // The search tab never owns a dictionary entry, so closing it leaves Tabs
                 // untouched.
                 if (!helpFileTabItem.IsSearchTab &&

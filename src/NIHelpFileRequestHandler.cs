@@ -73,9 +73,9 @@ namespace NationalInstruments.HelpViewer.Controls
                     // Check if the redirect should open a new tab
                     niHelpFileForUri = WebServer.GetActiveNiHelpFile(urlParts.NamespaceName, urlParts.Version);
 
-                    // Localhost is already known to be true here, so the first test never fires; a
-                    // request leaves this tab when it targets another manual, is documentation
-                    // asked for by the search tab, or is a search asked for by a manual tab.
+                    // Localhost is already known to be true here, so the first test never fires, nor
+                    // the last, as searches are sent on below; a request leaves this tab when it
+                    // targets another manual or is documentation asked for by the search tab.
                     if (!areWeOnLocalHost || IsExternalDocumentationOrExternalUrl(niHelpFileForUri, documentationUrlType) ||
                         documentationUrlType == DocumentationUrlType.TechnicalDocumentation && IsRequestFromSearchTab ||
                         documentationUrlType == DocumentationUrlType.SearchTab && !IsRequestFromSearchTab
@@ -99,10 +99,16 @@ namespace NationalInstruments.HelpViewer.Controls
                         return true;
                     }
                 }
+                else if (documentationUrlType == DocumentationUrlType.SearchTab && !IsRequestFromSearchTab)
+                {
+                    // A search asked for by a manual tab is shown in the search tab instead.
+                    ParentControl.DispatchRedirectAction(null, requestUri);
+                    return true;
+                }
                 else if (!areWeOnLocalHost)
                 {
                     // Requests to other hosts are sent back to the local server.
-                    var newUrl = $"http://localhost:{WebServer.Port}/{requestUri.AbsolutePath}";
+                    var newUrl = $"http://localhost:{WebServer.Port}{requestUri.PathAndQuery}";
                     Logger.DebugFormat("Host changed from {0} to {1}", requestUri, newUrl);
                     irequest.Url = newUrl;
                 }
@@ -118,7 +124,7 @@ namespace NationalInstruments.HelpViewer.Controls
             // anything off the machine.
             if (!requestUri.Host.Equals("localhost"))
             {
-                var newUrl = $"http://localhost:{WebServer.Port}/{requestUri.AbsolutePath}";
+                var newUrl = $"http://localhost:{WebServer.Port}{requestUri.PathAndQuery}";
                 Logger.DebugFormat("Host changed from {0} to {1}", requestUri, newUrl);
                 irequest.Url = newUrl;
             }

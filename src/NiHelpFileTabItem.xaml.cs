@@ -410,7 +410,8 @@ namespace NationalInstruments.HelpViewer.Controls
             SaveFileDialog saveFileDialog = new SaveFileDialog();
             saveFileDialog.Filter = @"PDF files (*.pdf)|*.pdf";
 
-            if (MyUri != null)
+            // The search tab may have no help file, and then no name is suggested.
+            if (MyUri != null && NiHelpFile != null)
             {
                 // Empty segments are removed so a trailing slash does not leave an empty last
                 // part. For example, "/a/b/page.html" gives "page.html" as the last part.
@@ -532,14 +533,15 @@ namespace NationalInstruments.HelpViewer.Controls
 
             if (System.IO.File.Exists(path))
             {
-                windowsExplorer.StartInfo.Arguments = $@"/select,{path}";
+                windowsExplorer.StartInfo.Arguments = $@"/select,""{path}""";
             }
             else
             {
-                windowsExplorer.StartInfo.Arguments = $@"/root,{path}";
+                windowsExplorer.StartInfo.Arguments = $@"/root,""{path}""";
             }
 
             windowsExplorer.Start();
+            windowsExplorer.Dispose();
         }
 
         private void CopyPathInHelpFile_Click(object sender, RoutedEventArgs e)

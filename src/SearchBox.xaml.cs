@@ -63,22 +63,22 @@ namespace NationalInstruments.HelpViewer.Controls
         #endregion
 
         /// <summary>
-        /// Subscribes to the singleton manager without unsubscribing, so the manager keeps every
-        /// SearchBox alive. The initial value is read after subscribing so an indexing run that
-        /// starts in between is not missed.
+        /// Subscribes weakly to the singleton manager, so the manager keeps no SearchBox alive. The
+        /// initial value is read after subscribing so an indexing run that starts in between is not
+        /// missed.
         /// </summary>
         public SearchBox()
         {
             InitializeComponent();
 
-            SearchManager.Instance.StartedIndexing += (sender, e) => 
+            WeakEventManager<SearchManager, EventArgs>.AddHandler(SearchManager.Instance, nameof(SearchManager.StartedIndexing), (sender, e) =>
             {
                 SetIsIndexing(true);
-            };
-            SearchManager.Instance.DoneIndexing += (sender, e) => 
+            });
+            WeakEventManager<SearchManager, EventArgs>.AddHandler(SearchManager.Instance, nameof(SearchManager.DoneIndexing), (sender, e) =>
             {
                 SetIsIndexing(false);
-            };
+            });
 
             IsIndexing = SearchManager.Instance.IsIndexing;
         }

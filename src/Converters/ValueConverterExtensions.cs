@@ -39,6 +39,14 @@ namespace NationalInstruments.HelpViewer.Controls.Converters
             // Null means no effect is applied.
             get { return null; }
         }
+
+        /// <summary>
+        /// True is a new blur on each read, so any blur converts back to true.
+        /// </summary>
+        public override object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            return value is BlurEffect;
+        }
     }
 
     /// <summary>
