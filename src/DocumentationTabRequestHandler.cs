@@ -17,7 +17,7 @@ namespace NationalInstruments.HelpViewer.Controls
     {
       if (request.ResourceType == ResourceType.MainFrame)
       {
-        request.Url = $"http://{"localhost"}:{WebServer.Port}/help/{WebServer.PreferredLanguage.NiLanguageRepresentation}/";
+        request.Url = $"http://localhost:{WebServer.Port}/help/{WebServer.PreferredLanguage.NiLanguageRepresentation}/";
       }
 
       return base.OnBeforeBrowse(browserControl, browser, frame, request, isRedirect);
@@ -32,7 +32,7 @@ namespace NationalInstruments.HelpViewer.Controls
 
       if (irequest.ResourceType == ResourceType.MainFrame || !isLocalhost)
       {
-        irequest.Url = $"http://{"localhost"}:{WebServer.Port}/help/{WebServer.PreferredLanguage.NiLanguageRepresentation}/";
+        irequest.Url = $"http://localhost:{WebServer.Port}/help/{WebServer.PreferredLanguage.NiLanguageRepresentation}/";
       }
 
       // The callback is not kept, so it is released and Continue proceeds at once.
