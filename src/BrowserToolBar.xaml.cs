@@ -324,7 +324,7 @@ namespace NationalInstruments.HelpViewer.Controls
       // Measuring with PixelsPerDip keeps the text width matched to the monitor's scaling.
       double dpi = VisualTreeHelper.GetDpi(this).PixelsPerDip;
       FormattedText text = new FormattedText(
-        NationalInstruments.HelpViewer.HelpWebServer.NiLanguage.ChineseSimplified.ToString(),
+        NiLanguage.ChineseSimplified.ToString(),
         CultureInfo.CurrentUICulture,
         FlowDirection.LeftToRight,
         typeface,
@@ -342,8 +342,7 @@ namespace NationalInstruments.HelpViewer.Controls
     {
       // The search box must raise SearchedEventArgs; any other args type throws
       // InvalidCastException here.
-      var results = (SearchedEventArgs)e;
-      RaiseSearched(results);
+      RaiseSearched((SearchedEventArgs)e);
     }
 
     #endregion

@@ -158,7 +158,7 @@ namespace NationalInstruments.HelpViewer.Controls
                 settingsFile.Load(settingsFilepath);
 
                 // Only the element's presence matters; its value is ignored.
-                return (settingsFile.SelectSingleNode("Settings/ForceSoftwareRendering")) != null;
+                return settingsFile.SelectSingleNode("Settings/ForceSoftwareRendering") != null;
             }
 
             return false;
@@ -186,7 +186,7 @@ namespace NationalInstruments.HelpViewer.Controls
         internal void DispatchRedirectAction(NiHelpFile niHelpFile, Uri uri)
         {
             // BeginInvoke queues the redirect without blocking the CEF thread that raised it.
-            Dispatcher.BeginInvoke(DispatcherPriority.Background, ((Action)(() => RedirectUriRequest(niHelpFile, uri))));
+            Dispatcher.BeginInvoke(DispatcherPriority.Background, (Action)(() => RedirectUriRequest(niHelpFile, uri)));
         }
 
         internal void RedirectUriRequest(NiHelpFile niHelpFile, Uri uri)
@@ -225,7 +225,7 @@ namespace NationalInstruments.HelpViewer.Controls
                 }
                 else
                 {
-                    var messageBoxResult = MessageBox.Show(Window.GetWindow(this),
+                    MessageBox.Show(Window.GetWindow(this),
                         string.Format(Localization.Properties.Resources.ContentRequestNotHandledError, uri.AbsolutePath));
                 }
             }

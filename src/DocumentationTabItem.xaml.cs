@@ -51,7 +51,7 @@ namespace NationalInstruments.HelpViewer.Controls
             // Software rendering is forced when the owner asks for it or when no hardware Direct3D
             // 9 device is found; probing the device costs a native call on every tab.
             bool forceSoftware = owner.ForceSoftwareRendering || !SupportsDirect3DVersion9;
-            logger.Info(string.Format($"Force software rendering {owner.ForceSoftwareRendering} || {!SupportsDirect3DVersion9} = {forceSoftware}"));
+            logger.Info($"Force software rendering {owner.ForceSoftwareRendering} || {!SupportsDirect3DVersion9} = {forceSoftware}");
 
             // CanExecute is re-queried only from Browser_LoadingStateChanged, so buttons reflect
             // history only after a load state change.
@@ -82,7 +82,7 @@ namespace NationalInstruments.HelpViewer.Controls
                 // Browser.Address must hold an absolute URI here, or the Uri constructor throws on
                 // the UI thread.
                 MyUri = new Uri(Browser.Address);
-            }), System.Windows.Threading.DispatcherPriority.Background);
+            }), DispatcherPriority.Background);
         }
 
         #region Save As Pdf.
@@ -143,8 +143,7 @@ namespace NationalInstruments.HelpViewer.Controls
         /// </summary>
         public void OnReload()
         {
-            var reloadCommand = CefWebBrowser;
-            reloadCommand?.Reload(true);
+            CefWebBrowser?.Reload(true);
         }
         #endregion
         #endregion

@@ -1,4 +1,4 @@
-  using System;
+using System;
 using System.Diagnostics;
 using System.Linq;
 using System.Windows;
@@ -182,7 +182,7 @@ namespace NationalInstruments.HelpViewer.Controls
 
         private static void OnIsPageLoadingChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            ((NiHelpFileTabItem)(d)).OnIsPageLoadingChanged((bool)e.NewValue);
+            ((NiHelpFileTabItem)d).OnIsPageLoadingChanged((bool)e.NewValue);
         }
 
         private void OnIsPageLoadingChanged(bool newValue)
@@ -478,7 +478,7 @@ namespace NationalInstruments.HelpViewer.Controls
             // set.
             if (CefWebBrowser.GetBrowser() != null)
             {
-                CefWebBrowser?.Reload(true);
+                CefWebBrowser.Reload(true);
             }
         }
 
